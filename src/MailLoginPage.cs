@@ -16,7 +16,7 @@ namespace CalsaBex
         Entry emailEntry;
         Entry passwordEntry;
 
-        void getTitleComponents(out Image appIcon, out Label titleLabel1, out Label titleLabel2)
+        internal static void getTitleComponents(out Image appIcon, out Label titleLabel1, out Label titleLabel2)
         {
             appIcon = new Image
             {

@@ -8,6 +8,8 @@ using System.Security.Cryptography;
 using System.Text;
 using Android.Provider;
 
+[assembly: ExportRenderer(typeof(CalsaBex.AdMobView), typeof(CalsaBex.Droid.AdMobViewRenderer))]
+
 namespace CalsaBex.Droid
 {
 	/// <summary>

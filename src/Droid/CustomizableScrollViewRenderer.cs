@@ -3,6 +3,8 @@ using Android.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(CalsaBex.CustomizableScrollView), typeof(CalsaBex.Droid.CustomizableScrollViewRenderer))]
+
 
 namespace CalsaBex.Droid
 {

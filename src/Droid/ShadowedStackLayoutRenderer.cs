@@ -4,6 +4,7 @@ using CalsaBex;
 using CalsaBex.Droid;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Rect = Android.Graphics.Rect;
 
 [assembly: ExportRenderer(typeof(ShadowedStackLayout), typeof(ShadowedStackLayoutRenderer))]
 

@@ -5,6 +5,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using System;
 
+[assembly: ExportRenderer(typeof(CalsaBex.SwipeToRefreshLayout), typeof(CalsaBex.Droid.SwipeToRefreshLayoutRenderer))]
+
 namespace CalsaBex.Droid
 {
     public class SwipeToRefreshLayoutRenderer : SwipeRefreshLayout, SwipeRefreshLayout.IOnRefreshListener, IVisualElementRenderer, IRegisterable
