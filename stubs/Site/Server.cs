@@ -212,7 +212,7 @@ namespace Site
 						html.Append("<a href=\"" + Absolute(url.Type == JTokenType.String ? (string)url : (string)url["url"]) + "\">" + WebUtility.HtmlEncode(url.Type == JTokenType.String ? (string)menu["name"] : (string)url["name"]) + "</a>");
 			}
 			html.Append("<a href=\"" + Absolute("login") + "\">Login</a><a href=\"" + Absolute("register") + "\">Register</a>");
-			html.Append("<a href=\"https://www.example.org/\">Elsewhere</a>");
+			html.Append("<a href=\"https://www.example.org/\">Elsewhere</a><a href=\"" + Absolute("slow") + "\">Slow page</a>");
 			html.Append("</body></html>");
 			return html.ToString();
 		}
