@@ -71,7 +71,7 @@ namespace CalsaBex
 		}
 
 		void OnFirebaseMessageClicked(FirebaseMessage message) {
-			if (message.Data ["url"] != null) {
+			if (message.Data.ContainsKey ("url") && message.Data ["url"] != null) {
 				// Firebase clicked message url is not blank
 				Settings.checkWeblogoutButAppLogin ();
 				LoadUrlOnMainWebview (message.Data ["url"]);

@@ -40,10 +40,12 @@ namespace Tests
 			}
 		}
 
-		/// <summary>The screens printed after the command given, up to the next command.</summary>
+		/// <summary>The screens printed after the command given (or the start of it), up to the next command.</summary>
 		public string After(string command)
 		{
 			int at = Screen.IndexOf("> " + command + "\n", StringComparison.Ordinal);
+			if (at < 0)
+				at = Screen.IndexOf("> " + command, StringComparison.Ordinal);
 			Assert.True(at >= 0, "No command '" + command + "' in: " + Screen);
 			int next = Screen.IndexOf("\n> ", at + 2, StringComparison.Ordinal);
 			return next < 0 ? Screen.Substring(at) : Screen.Substring(at, next - at);

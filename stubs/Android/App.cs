@@ -231,6 +231,8 @@ namespace Android.App
 		public static void Launch(Type activityType, Intent intent)
 		{
 			AppAssembly = activityType.Assembly;
+			if (LinkHosts.Count == 0)
+				LinkHosts = AppLinkHosts(AppAssembly);
 			var activity = (Activity)System.Activator.CreateInstance(activityType);
 			activity.Intent = intent;
 			Current = activity;
@@ -285,8 +287,19 @@ namespace Android.App
 			});
 		}
 
-		/// <summary>The app takes the VIEW links whose host its manifest names (the phone sets the host).</summary>
-		public static Func<Android.Net.Uri, bool> IsAppLink = uri => false;
+		/// <summary>The hosts of the VIEW links the app's packed manifest takes.</summary>
+		public static List<string> AppLinkHosts(Assembly app)
+		{
+			var android = XNamespace.Get("http://schemas.android.com/apk/res/android");
+			var manifest = XDocument.Load(Path.Combine(Path.GetDirectoryName(app.Location), "AndroidManifest.xml"));
+			return manifest.Descendants("intent-filter")
+				.Where(f => f.Elements("action").Any(a => (string)a.Attribute(android + "name") == Intent.ActionView))
+				.SelectMany(f => f.Elements("data")).Select(d => (string)d.Attribute(android + "host")).Where(h => h != null).ToList();
+		}
+
+		public static List<string> LinkHosts = new List<string>();
+
+		static bool IsAppLink(Android.Net.Uri uri) { return uri != null && LinkHosts.Contains(uri.Host); }
 
 		internal static void StartActivityForResult(Intent intent, int requestCode)
 		{

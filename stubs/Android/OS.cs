@@ -24,6 +24,8 @@ namespace Android.OS
 		public DateTime LastActivity { get; private set; } = DateTime.Now;
 		/// <summary>Raised on the main thread each time the queue has nothing due.</summary>
 		public event Action Idle;
+		/// <summary>An exception nothing caught on the main thread: the app stops, as on Android.</summary>
+		public event Action<Exception> Crashed;
 
 		public bool IsCurrentThread => Thread.CurrentThread == this.Thread;
 
@@ -103,7 +105,9 @@ namespace Android.OS
 				try {
 					next();
 				} catch (Exception e) {
-					Console.WriteLine("Uncaught exception on the main thread: " + e);
+					if (Crashed == null)
+						throw;
+					Crashed(e);
 				}
 				LastActivity = DateTime.Now;
 			}

@@ -39,6 +39,11 @@ namespace Device
 
 			var looper = Looper.MainLooper;
 			looper.Idle += ShowScreen;
+			looper.Crashed += e => {
+				Say("(the app stopped: " + e.GetType().Name + ": " + e.Message + ")");
+				Console.WriteLine(e);
+				looper.Quit();
+			};
 			ActivityThread.Finished += () => {
 				Say("(the app closed)");
 				looper.Quit();
@@ -83,7 +88,7 @@ namespace Device
 				else if (value != null)
 					field.SetValue(null, value.Replace(oldBase, uri.ToString()).Replace(oldHost, uri.Authority));
 			}
-			ActivityThread.IsAppLink = link => link?.Host == uri.Host;
+			ActivityThread.LinkHosts = ActivityThread.AppLinkHosts(app).Select(h => h.EndsWith(oldHost) ? uri.Host : h).ToList();
 		}
 
 		public static void Say(string line)

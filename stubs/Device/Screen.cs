@@ -34,7 +34,9 @@ namespace Device
 			Pullable.Clear();
 			var sb = new StringBuilder();
 			var page = Application.Current?.MainPage;
-			if (page == null)
+			if (!ActivityThread.Started)
+				sb.AppendLine("(the app is in the background)");
+			else if (page == null)
 				sb.AppendLine("(no page)");
 			else
 				RenderPage(page, sb);
