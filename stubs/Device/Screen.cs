@@ -150,21 +150,16 @@ namespace Device
 
 		static void RenderList(ListView list, StringBuilder sb, string indent)
 		{
-			if (list.ItemsSource == null)
-				return;
-			int index = 0;
-			foreach (var item in list.ItemsSource.Cast<object>().ToList()) {
-				var cell = (list.ItemTemplate?.CreateContent() as ViewCell);
-				int row = index++;
-				if (cell == null)
-					continue;
-				cell.BindingContext = item;
-				var labels = cell.View.Descendants().OfType<Label>().Where(l => !string.IsNullOrEmpty(l.Text)).Select(l => Glyphs(l.Text)).ToList();
+			var cells = list.TemplatedItems.ToList();
+			for (int row = 0; row < cells.Count; row++) {
+				var cell = cells[row];
+				var labels = ((cell as ViewCell)?.View.Descendants() ?? Enumerable.Empty<Element>()).OfType<Label>()
+					.Where(l => l.IsVisible && !string.IsNullOrEmpty(l.Text)).Select(l => Glyphs(l.Text)).ToList();
 				sb.AppendLine(indent + "row: " + string.Join(" ", labels));
-				Action tap = () => list.NotifyRowTapped(0, row, cell);
-				foreach (var label in labels)
+				int index = row;
+				Action tap = () => list.NotifyRowTapped(0, index, cell);
+				foreach (var label in labels.Append(string.Join(" ", labels)))
 					Tappable.Add(new KeyValuePair<string, Action>(label, tap));
-				Tappable.Add(new KeyValuePair<string, Action>(string.Join(" ", labels), tap));
 			}
 		}
 

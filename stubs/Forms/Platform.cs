@@ -295,15 +295,6 @@ namespace Xamarin.Forms.Platform.Android
 			base.OnElementChanged(e);
 			if (Control == null && e.NewElement != null)
 				SetNativeControl(new global::Android.Widget.Button(Context));
-			if (Control != null && e.NewElement != null)
-				Control.Text = e.NewElement.Text;
-		}
-
-		protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-		{
-			base.OnElementPropertyChanged(sender, e);
-			if (e.PropertyName == Button.TextProperty.PropertyName && Control != null)
-				Control.Text = Element.Text;
 		}
 	}
 
@@ -314,15 +305,6 @@ namespace Xamarin.Forms.Platform.Android
 			base.OnElementChanged(e);
 			if (Control == null && e.NewElement != null)
 				SetNativeControl(new global::Android.Widget.TextView(Context));
-			if (Control != null && e.NewElement != null)
-				Control.Text = e.NewElement.Text;
-		}
-
-		protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
-		{
-			base.OnElementPropertyChanged(sender, e);
-			if (e.PropertyName == Label.TextProperty.PropertyName && Control != null)
-				Control.Text = Element.Text;
 		}
 	}
 
@@ -449,6 +431,19 @@ namespace Xamarin.Forms.Platform.Android
 			}
 			foreach (var child in ((IElementController)element).LogicalChildren.ToList())
 				Realize(child);
+			if (element is ListView list && realizedLists.Add(list)) {
+				RealizeCells(list);
+				((System.Collections.Specialized.INotifyCollectionChanged)list.TemplatedItems).CollectionChanged += (sender, e) => RealizeCells(list);
+			}
+		}
+
+		static readonly HashSet<ListView> realizedLists = new HashSet<ListView>();
+
+		/// <summary>The list's rows are made through its own cell template, each with its renderers.</summary>
+		static void RealizeCells(ListView list)
+		{
+			foreach (var cell in list.TemplatedItems.OfType<ViewCell>().ToList())
+				Realize(cell.View);
 		}
 
 		static void OnNavigationChanged(object sender, PropertyChangedEventArgs e)
