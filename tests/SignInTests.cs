@@ -40,6 +40,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LeavingTheEmailPageWhileTheLoginRunsDropsItsAnswer()
+		{
+			var storage = PhoneRun.NewStorage();
+			using (var site = new SiteRun()) {
+				var run = PhoneRun.Start(storage, site.Url, "tap Login with email", "type Email address carol@example.com", "type Password secret3", "tap SIGN IN; back");
+				Assert.Contains("json-direct-login?key=YOUR_API_KEY&email=carol%40example.com&password=secret3 -> {\"error\":false", site.Log);
+				var left = run.After("tap SIGN IN; back");
+				Assert.Contains("page: StartLoginPage", left);
+				Assert.DoesNotContain("MasterControllerLoadingPage", left);
+				var state = System.IO.File.ReadAllText(System.IO.Path.Combine(storage, "appState.json"));
+				Assert.Contains("\"sIsLogged\":false", state);
+				Assert.Contains("\"sLoginType\":\"\"", state);
+				Assert.Contains("\"sLoginPasswd\":\"\"", state);
+			}
+		}
+
+		[Fact]
 		public void FacebookLoginSucceedsCancelsAndFails()
 		{
 			using (var site = new SiteRun()) {

@@ -126,23 +126,30 @@ namespace Device
 					continue;
 				WaitQuiet();
 				Say("> " + line);
-				using (var done = new ManualResetEventSlim()) {
-					Looper.MainLooper.Post(() => {
-						try {
-							Commands.Run(line);
-						} catch (Exception e) {
-							Say("(command failed: " + e.Message + ")");
-							Console.WriteLine(e);
-						} finally {
-							done.Set();
-						}
-					});
-					while (!done.Wait(100))
-						if (ended.IsSet) return;
-				}
+				foreach (var command in line.Split(';'))
+					RunOnMain(command.Trim());
 			}
 			WaitQuiet();
 			Looper.MainLooper.Post(() => Commands.Run("quit"));
+		}
+
+		/// <summary>Runs one command on the main thread and waits for it.</summary>
+		static void RunOnMain(string line)
+		{
+			using (var done = new ManualResetEventSlim()) {
+				Looper.MainLooper.Post(() => {
+					try {
+						Commands.Run(line);
+					} catch (Exception e) {
+						Say("(command failed: " + e.Message + ")");
+						Console.WriteLine(e);
+					} finally {
+						done.Set();
+					}
+				});
+				while (!done.Wait(100))
+					if (ended.IsSet) return;
+			}
 		}
 
 		static void WaitQuiet()

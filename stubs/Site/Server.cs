@@ -144,6 +144,7 @@ namespace Site
 						return Error("Email and password are required");
 					if (account == null || account["password"] == null || (string)account["password"] != query["password"])
 						return Error("Wrong email or password");
+					Thread.Sleep((int?)account["delay-ms"] ?? 0);
 					StartSession(response, (string)account["email"]);
 					return new JObject { ["error"] = false, ["name"] = account["name"] };
 				}
