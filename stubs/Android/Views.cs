@@ -124,10 +124,6 @@ namespace Android.Widget
 		public AbsoluteLayout(Context context) : base(context) { }
 	}
 
-	public class ScrollView : ViewGroup
-	{
-		public ScrollView(Context context) : base(context) { }
-	}
 }
 
 namespace Android.Support.V4.Widget

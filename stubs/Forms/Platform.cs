@@ -360,29 +360,16 @@ namespace Xamarin.Forms.Platform.Android
 	}
 
 	/// <summary>Answers ScrollToAsync at once; there is no layout to scroll.</summary>
-	public class ScrollViewRenderer : global::Android.Widget.ScrollView, IVisualElementRenderer
+	public class ScrollViewRenderer : VisualElementRenderer<ScrollView>
 	{
-		public ScrollViewRenderer() : base(Forms.Context) { }
-
-		public ScrollView Element { get; private set; }
-		public VisualElementTracker Tracker { get; private set; }
-		public AViewGroup ViewGroup => this;
-		VisualElement IVisualElementRenderer.Element => Element;
-		public event EventHandler<VisualElementChangedEventArgs> ElementChanged;
-
-		public void SetElement(VisualElement element)
+		protected override void OnElementChanged(ElementChangedEventArgs<ScrollView> e)
 		{
-			var old = Element;
-			if (old != null)
-				old.ScrollToRequested -= OnScrollToRequested;
-			Element = (ScrollView)element;
-			if (Element != null)
-				Element.ScrollToRequested += OnScrollToRequested;
-			if (Tracker == null)
-				Tracker = new VisualElementTracker(this);
-			var args = new VisualElementChangedEventArgs(old, Element);
-			OnElementChanged(args);
-			ElementChanged?.Invoke(this, args);
+			base.OnElementChanged(e);
+			if (e.OldElement != null)
+				e.OldElement.ScrollToRequested -= OnScrollToRequested;
+			if (e.NewElement != null)
+				e.NewElement.ScrollToRequested += OnScrollToRequested;
+			OnElementChanged(new VisualElementChangedEventArgs(e.OldElement, e.NewElement));
 		}
 
 		protected virtual void OnElementChanged(VisualElementChangedEventArgs e) { }
@@ -394,9 +381,6 @@ namespace Xamarin.Forms.Platform.Android
 				controller.SetScrolledPosition(e.ScrollX, e.ScrollY);
 			controller.SendScrollFinished();
 		}
-
-		public SizeRequest GetDesiredSize(int widthConstraint, int heightConstraint) { return new SizeRequest(new Size(0, 0)); }
-		public void UpdateLayout() { }
 	}
 
 	/// <summary>Made for an element with no renderer of its own.</summary>
