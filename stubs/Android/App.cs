@@ -154,10 +154,22 @@ namespace Android.App
 	public class PendingIntent : Java.Lang.Object
 	{
 		public Intent Intent { get; private set; }
+		int requestCode;
+		static readonly List<PendingIntent> made = new List<PendingIntent>();
 
+		/// <summary>
+		/// As on Android, a request code and an intent equal to an earlier one's, extras aside, give
+		/// that same PendingIntent; UpdateCurrent gives it the new intent's extras.
+		/// </summary>
 		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
 		{
-			return new PendingIntent { Intent = intent };
+			var same = made.FirstOrDefault(p => p.requestCode == requestCode && p.Intent.Action == intent.Action && p.Intent.Component == intent.Component
+				&& p.Intent.Data?.ToString() == intent.Data?.ToString() && p.Intent.Type == intent.Type && p.Intent.Categories.SequenceEqual(intent.Categories));
+			if (same == null)
+				made.Add(same = new PendingIntent { Intent = intent, requestCode = requestCode });
+			else if (flags.HasFlag(PendingIntentFlags.UpdateCurrent))
+				same.Intent = intent;
+			return same;
 		}
 
 		public void Send() { ActivityThread.StartActivity(Intent); }

@@ -409,6 +409,7 @@ namespace Firebase.Messaging
 		{
 			internal readonly Dictionary<string, string> map = new Dictionary<string, string>();
 			public string this[string key] => map.TryGetValue(key, out var v) ? v : null;
+			public bool ContainsKey(string key) { return map.ContainsKey(key); }
 			public IEnumerator<KeyValuePair<string, string>> GetEnumerator() { return map.GetEnumerator(); }
 			IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
 		}

@@ -78,7 +78,7 @@ namespace Device
 				case "search": {
 					var bar = Screen.SearchBars.FirstOrDefault();
 					if (bar == null) { NotOnScreen("search bar"); break; }
-					bar.Text = rest;
+					if (rest != "") bar.Text = rest;
 					((ISearchBarController)bar).OnSearchButtonPressed();
 					break;
 				}
