@@ -27,13 +27,13 @@ namespace Tests
 		public void TappedNotificationOpensItsUrlThroughTheLoadingPage()
 		{
 			using (var site = new SiteRun()) {
-				var run = PhoneRun.Start(PhoneRun.NewStorage(), site.Url, "push Hi There url=" + site.Url + "cars", "home", "notification 1");
+				var run = PhoneRun.Start(PhoneRun.NewStorage(), site.Url, "push Hi There url=" + site.Url + "cars", "push Later One url=" + site.Url + "tech", "home", "notification 1");
 				Assert.Contains("(the app is in the background)\nnotification 1: Hi - There", run.After("home"));
 				var tapped = run.After("notification 1");
 				int loading = tapped.IndexOf("page: MasterControllerLoadingPage");
 				Assert.True(loading > 0, tapped);
 				Assert.Contains("web: " + site.Url + "cars\n", tapped.Substring(loading));
-				Assert.DoesNotContain("notification 1:", tapped);
+				Assert.DoesNotContain("notification 1: Hi", tapped);
 			}
 		}
 

@@ -38,8 +38,9 @@ namespace CalsaBex.Droid
 			// Unhooking the old element keeps a replaced view from still driving this renderer.
 			if (e.OldElement != null)
 				e.OldElement.PropertyChanged -= OnElementPropertyChanged;
-			// NewElement is null when the renderer is detached, and this line then throws.
-			e.NewElement.PropertyChanged += OnElementPropertyChanged;
+			// NewElement is null when the renderer is detached.
+			if (e.NewElement != null)
+				e.NewElement.PropertyChanged += OnElementPropertyChanged;
 		}
 
 		/// <summary>

@@ -66,8 +66,9 @@ namespace CalsaBex.Droid
 			resultIntent.PutExtras (bundle);
 			resultIntent.SetFlags (ActivityFlags.SingleTop);
 
+			// Each notification has its own request code, so it keeps its own message.
 			PendingIntent resultPendingIntent = PendingIntent.GetActivity (context, 
-				0, resultIntent, PendingIntentFlags.UpdateCurrent);
+				generateUniqueID(), resultIntent, PendingIntentFlags.UpdateCurrent);
 
 			Notification notification = new Notification.Builder(context)
 				.SetContentIntent(resultPendingIntent)
