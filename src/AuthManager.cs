@@ -21,6 +21,10 @@ namespace CalsaBex
 
 		private System.Threading.CancellationTokenSource nativeLoginCancellationSrc;
 
+		// Counts the site logins started by every AuthManager, so that a cancelled login can tell
+		// whether a newer one has started since.
+		private static int loginsStarted;
+
 		public AuthManager (Action loginSuccessAction,
 			                Action<string> loginFailedAction,
 			                Action logoutSuccessAction,
@@ -136,6 +140,7 @@ namespace CalsaBex
 		private async void loginToPrivitro (String authType, String userID, String userName, String userEmail)
 		{
 			String urlLogin = Settings.getURLLogin (Settings.tempKey, userEmail, userName, authType, userID);
+			loginsStarted++;
 
 			JsonValue results = await Task.Run (() => {
 				return Settings.GetResults (urlLogin);
@@ -178,6 +183,7 @@ namespace CalsaBex
 			// Keeps its own copy of the source, because cancelNativeLogin nulls the field while
 			// the request is still running.
 			var localCancellation = nativeLoginCancellationSrc;
+			var loginNumber = ++loginsStarted;
 
 			JsonValue results = await Task.Run<JsonValue> (() => {
 				return Settings.GetResults (Settings.getURLLoginNative (Settings.tempKey, userLogin, userPassword));
@@ -189,11 +195,12 @@ namespace CalsaBex
 				reason = (string) results["reason"];			
 			}
 
-			// A cancelled login drops the server's answer and clears all login data, and invokes
-			// no callback.
+			// A cancelled login drops the server's answer and invokes no callback. It clears all
+			// login data, unless a newer login has started since and owns that data.
 			if(localCancellation.Token.IsCancellationRequested) {
-				this.resetLoginData ();
-				nativeLoginCancellationSrc = null;
+				if (loginNumber == loginsStarted) {
+					this.resetLoginData ();
+				}
 				return;
 			}
 

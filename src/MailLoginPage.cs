@@ -239,9 +239,8 @@ namespace CalsaBex
                     labelPassword,
                     passwordEntry,
                     buttonForgot,
-#if __ANDROID__
                     absoluteLoginLayout,
-#endif
+                    buttonOrUseFacebook,
                 }
             };
 
@@ -266,7 +265,7 @@ namespace CalsaBex
             StackLayout masterLayout = new StackLayout
             {
                 Margin = new Thickness(0, 20, 0, 0),
-                Children = { masterLayoutInner }
+                Children = { masterLayoutScroll }
             };
 
             Image backgroundImage = new Image { Aspect = Aspect.Fill, Source = "PriviTroBackground.png" };

@@ -22,6 +22,8 @@ namespace CalsaBex {
             public string sCurrentWindow = "";
 			public string sSiteListVersion = "";
 			public string sLoginId = "";
+			// Kept for re-login while the app runs, never written to the state file.
+			[JsonIgnore]
 			public string sLoginPasswd = "";
 		}
 
@@ -117,7 +119,7 @@ namespace CalsaBex {
 				if (value == null) appState.sCurrentPage = MainWebsiteURL ;
 				else if (value != "") {
 					Uri newURI = new Uri(value);
-					if (newURI.Host != null && newURI.Host.EndsWith(MainWebsiteHost)) appState.sCurrentPage = value;
+					if (newURI.Host != null && (newURI.Host == MainWebsiteHost || newURI.Host.EndsWith("." + MainWebsiteHost))) appState.sCurrentPage = value;
 					else appState.sCurrentPage = MainWebsiteURL;
 				}
 			}
@@ -212,7 +214,7 @@ namespace CalsaBex {
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(url));
 			request.ContentType = "application/json";
 			request.Method = "GET";
-			request.Headers["UserAgent"] = Settings.AgentName;
+			request.UserAgent = Settings.AgentName;
 			request.CookieContainer = Settings.cookies;
 			try
 			{
@@ -253,7 +255,8 @@ namespace CalsaBex {
 			string path = getApplicationPath();
 			string filename = Path.Combine(path, "siteList.json");
             List<Site> listSites = new List<Site>();
-            JsonValue results = JsonObject.Load(File.OpenText(filename));
+            JsonValue results;
+            using (StreamReader sr = File.OpenText(filename)) results = JsonObject.Load(sr);
 
 			int siteCount = (int)results["sites-count"];
 			JsonValue sites = results["sites-list"];
@@ -286,7 +289,8 @@ namespace CalsaBex {
 				return null;
 			}
 
-            JsonValue results = JsonObject.Load(sr);
+            JsonValue results;
+            using (sr) results = JsonObject.Load(sr);
             int menuCount = (int)results["menu-count"];
 			JsonValue menus = results["menu-list"];
 			for (int i = 0; i < menuCount; i++) {
@@ -356,9 +360,9 @@ namespace CalsaBex {
 
             try {
                 // Save the site list
-                TextWriter streamWriter = File.CreateText (filenameSites);
-                results.Save (streamWriter);
-                streamWriter.Close ();
+                using (TextWriter streamWriter = File.CreateText (filenameSites)) {
+                    results.Save (streamWriter);
+                }
             } catch (IOException e) {
                 Console.WriteLine ("SiteList save error: " + e.ToString());
                 File.Delete (filenameSites);
@@ -390,15 +394,21 @@ namespace CalsaBex {
                 else siteFileName = Path.Combine (path, shortname + ".json");
                 try {
                     // Save the menu list for the site
-                    TextWriter sw = File.CreateText (siteFileName);
-                    data.Save (sw);
-                    sw.Close ();
+                    using (TextWriter sw = File.CreateText (siteFileName)) {
+                        data.Save (sw);
+                    }
                     sitesSavedForUpdate.Add (siteFileName);
                 } catch (IOException e) {
                     Console.WriteLine ("Site save error: " + e.ToString());
                     shouldDump = true;
                 } 
 
+			}
+			// A failed save of the last site is only seen here, after the loop.
+			if (shouldDump) {
+				File.Delete (filenameSites);
+				sitesSavedForUpdate.ForEach (File.Delete);
+				return false;
 			}
 
 			if (update) {
@@ -474,7 +484,7 @@ namespace CalsaBex {
 				return true;
 			}
 			Uri newURI = new Uri(url);
-			if (newURI.Host != null && newURI.Host.EndsWith(MainWebsiteHost)) return true;
+			if (newURI.Host != null && (newURI.Host == MainWebsiteHost || newURI.Host.EndsWith("." + MainWebsiteHost))) return true;
 			if (url != null && url.StartsWith (GoogleSearchUrlPrefix)) return isPrivitroLink (url.Substring (GoogleSearchUrlPrefix.Length));
 			return false;
 
@@ -637,21 +647,27 @@ namespace CalsaBex {
 		public static async void checkWeblogoutButAppLogin () {
 			if (!Settings.isLoggedIn) return;
 			if (!checkIfIsLoggedIn ()) {
+				JsonValue results;
 				if (Settings.loginType == Settings.LoginTypes.Google) {
 					string urlLogin = Settings.getURLLogin (Settings.tempKey, Settings.loginEmail, Settings.loginName, "gplus", Settings.loginId);
-					JsonValue results = await Task.Run<JsonValue>(() => {
+					results = await Task.Run<JsonValue>(() => {
 						return Settings.GetResults(urlLogin);
 					});
 				} else if (Settings.loginType == Settings.LoginTypes.Facebook) {
 					string urlLogin = Settings.getURLLogin (Settings.tempKey, Settings.loginEmail, Settings.loginName, "facebook", Settings.loginId);
-					JsonValue results = await Task.Run<JsonValue>(() => {
+					results = await Task.Run<JsonValue>(() => {
 						return Settings.GetResults(urlLogin);
 					});
 				} else {
 					string urlLoginNative = Settings.getURLLoginNative (Settings.tempKey, Settings.loginEmail, Settings.loginPasswd);
-					JsonValue results = await Task.Run<JsonValue>(() => {
+					results = await Task.Run<JsonValue>(() => {
 						return Settings.GetResults(urlLoginNative);
 					});
+				}
+				// A login that the site refuses ends the app's login; a site that cannot be reached
+				// leaves it to the next check.
+				if ((bool)results ["error"] && !(results.ContainsKey ("reason") && (string)results ["reason"] == "No internet connection")) {
+					Settings.isLoggedIn = false;
 				}
 			}
 		}

@@ -52,7 +52,13 @@ namespace Tests
 				var state = System.IO.File.ReadAllText(System.IO.Path.Combine(storage, "appState.json"));
 				Assert.Contains("\"sIsLogged\":false", state);
 				Assert.Contains("\"sLoginType\":\"\"", state);
-				Assert.Contains("\"sLoginPasswd\":\"\"", state);
+				Assert.DoesNotContain("secret3", state);
+
+				// The dropped answer comes back while a new login runs, and leaves that one alone.
+				run = PhoneRun.Start(storage, site.Url, "tap Login with email; type Email address carol@example.com; type Password secret3; tap SIGN IN; back; "
+					+ "tap Login with email; type Email address carol@example.com; type Password secret3; tap SIGN IN");
+				Assert.Contains("text: Signed in as Carol Cole", run.Screen);
+				Assert.Contains("\"sLoginType\":\"native\"", System.IO.File.ReadAllText(System.IO.Path.Combine(storage, "appState.json")));
 			}
 		}
 
@@ -64,7 +70,7 @@ namespace Tests
 					"tap Login with Facebook", "facebook cancel",
 					"tap Login with Facebook", "facebook error CONNECTION_FAILURE", "ok",
 					"tap Login with Facebook", "facebook error Bad token", "ok",
-					"tap Login with Facebook", "facebook 77 Carl", "ok",
+					"tap Login with email", "tap or use your Facebook account", "facebook 77 Carl", "ok",
 					"tap Login with Facebook", "facebook 78 Cleo cleo@example.com");
 				Assert.Contains("[Login with Facebook] (disabled)\n  [Login with Google] (disabled)\n  [Login with email] (disabled)\nsystem: Facebook login", run.After("tap Login with Facebook"));
 				var cancelled = run.After("facebook cancel");
@@ -72,6 +78,8 @@ namespace Tests
 				Assert.Contains("  [Login with Facebook]\n  [Login with Google]\n", cancelled);
 				Assert.Contains("alert: PriviTro login error: No internet connection [OK]", run.After("facebook error CONNECTION_FAILURE"));
 				Assert.Contains("alert: PriviTro login error: Bad token [OK]", run.After("facebook error Bad token"));
+				Assert.Contains("page: StartLoginPage\n  Welcome to\n  PriviTro\n  [Login with Facebook] (disabled)", run.After("tap or use your Facebook account"));
+				Assert.Contains("system: Facebook login", run.After("tap or use your Facebook account"));
 				Assert.Contains("alert: PriviTro login error: Could not retrieve data from facebook try Login via Google [OK]", run.After("facebook 77 Carl"));
 				Assert.Contains("page: HomeViewPage", run.After("facebook 78 Cleo cleo@example.com"));
 				Assert.Contains("json-login?key=YOUR_API_KEY&email=cleo%40example.com&name=Cleo&source=facebook&sourceid=78", site.Log);
@@ -105,6 +113,21 @@ namespace Tests
 				Assert.Contains("check-login?key=YOUR_API_KEY -> {\"error\":true", site.Log);
 				Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(site.Log, "source=gplus&sourceid=99").Count);
 				Assert.Contains("Signed in as Dora", run.After("tap Tech"));
+			}
+
+			// The password is not kept on the phone, so after a restart the site refuses the
+			// email login again and the app signs out.
+			storage = PhoneRun.NewStorage();
+			using (var site = new SiteRun()) {
+				PhoneRun.Start(storage, site.Url, MainScreenTests.Login);
+				var stateFile = System.IO.Path.Combine(storage, "appState.json");
+				Assert.DoesNotContain("secret1", System.IO.File.ReadAllText(stateFile));
+				site.Stop();
+				site.Start();
+				var run = PhoneRun.Start(storage, site.Url, "tap QHIcon.png");
+				Assert.Contains("password= -> {\"error\":true", site.Log);
+				Assert.Contains("[Login]", run.After("tap QHIcon.png"));
+				Assert.Contains("\"sIsLogged\":false", System.IO.File.ReadAllText(stateFile));
 			}
 		}
 
