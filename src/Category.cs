@@ -76,6 +76,9 @@ namespace CalsaBex
 		/// Matches by name with exact case; returns the first match, or null if none.
 		/// </summary>
 		public Menu getInAppAction(string actionID) {
+			if (InappActions == null) {
+				return null;
+			}
 			foreach (var iAction in InappActions) {
 				if (iAction.name == actionID) {
 					return iAction;

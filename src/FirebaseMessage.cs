@@ -32,13 +32,12 @@ namespace CalsaBex
 				}
 			}
 			else if (messageImpl.Data != null) {
-				// When the key is absent this reads null, and the fallback then sets an empty
-				// string.
-				Title = messageImpl.Data ["title"];
+				// An absent key reads null here, and the fallback then sets an empty string.
+				Title = messageImpl.Data.ContainsKey ("title") ? messageImpl.Data ["title"] : null;
 				if (Title == null) {
 					Title = "";
 				}
-				Body = messageImpl.Data ["msg"];
+				Body = messageImpl.Data.ContainsKey ("msg") ? messageImpl.Data ["msg"] : null;
 				if (Body == null) {
 					Body = "";
 				}

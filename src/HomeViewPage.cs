@@ -81,9 +81,9 @@ namespace CalsaBex
 				Margin = new Thickness (0, 0, 0, -2),
 				SearchCommand = new Command (() =>
 				{
-					// Spaces become '+' so the query reaches searchAction already in URL query
-					// form. For example, "red car" becomes "red+car".
-					OnSearchBarQuery (searchBar.Text.Replace(" ", "+"));
+					// The query reaches searchAction already in URL query form: escaped, with spaces
+					// as '+'. For example, "red car" becomes "red+car". An untouched bar searches "".
+					OnSearchBarQuery (Uri.EscapeDataString (searchBar.Text ?? "").Replace("%20", "+"));
 				})
 			};
 
@@ -555,9 +555,11 @@ namespace CalsaBex
 			//update category only if it isn't home
 			foreach (var button in buttonToCategoryMap) {
 				var category = button.Value;
-				// This requires every category's pageURL to be a non-null absolute URI, or the
-				// constructor throws.
-				var categoryUrlObject = new Uri (category.pageURL);
+				// A category without a URL matches no page; a relative one is read against the
+				// page's URL.
+				if (category.pageURL == null)
+					continue;
+				var categoryUrlObject = new Uri (urlObject, category.pageURL);
 
 				// This is a case-insensitive substring match, so a page URL under a category's URL
 				// selects that category. Home is excluded here because it must only win when
@@ -573,6 +575,9 @@ namespace CalsaBex
 						switchActiveButtonTo (button.Key);
 						categorySelectedAction.Invoke (category);
 					}
+					// The first match in the bar's order wins, so nested URLs do not flip the
+					// highlight on every load.
+					break;
 				}
 			}
 

@@ -90,7 +90,10 @@ namespace Tests
 		public void SearchLoadsTheSearchPageForTheQuery()
 		{
 			using (var site = new SiteRun()) {
-				var run = PhoneRun.Start(PhoneRun.NewStorage(), site.Url, LoginThen("search red car"));
+				var run = PhoneRun.Start(PhoneRun.NewStorage(), site.Url, LoginThen("search", "search red car"));
+				var empty = run.After("search");
+				Assert.DoesNotContain("failed", empty);
+				Assert.Contains("web: " + site.Url + "search?q=\n", empty);
 				var found = run.After("search red car");
 				Assert.Contains("web: " + site.Url + "search?q=red+car\n", found);
 				Assert.Contains("Search results for: red car", found);
@@ -113,6 +116,16 @@ namespace Tests
 				Assert.True(logout > 0, login);
 				Assert.True(login.IndexOf("page: StartLoginPage", logout) > logout, login);
 			}
+		}
+
+		[Fact]
+		public void SiteLinksAreTheSiteHostAndItsSubdomainsOnly()
+		{
+			Assert.True(CalsaBex.Settings.isPrivitroLink("https://www.qa-portal.example/tech"));
+			Assert.True(CalsaBex.Settings.isPrivitroLink("https://qa-portal.example/"));
+			Assert.False(CalsaBex.Settings.isPrivitroLink("https://notqa-portal.example/"));
+			CalsaBex.Settings.currentPage = "https://notqa-portal.example/";
+			Assert.Equal(CalsaBex.Settings.MainWebsiteURL, CalsaBex.Settings.currentPage);
 		}
 
 		[Fact]
