@@ -44,7 +44,7 @@ namespace CalsaBex
 		{
 			this.authUI = authUI;
 			if (authUI != null) {
-				authUI.setAuthCompletedCallback (onAuthentictionCompleted);
+				authUI.setAuthCompletedCallback (onAuthenticationCompleted);
 			}
 		}
 
@@ -91,7 +91,7 @@ namespace CalsaBex
 		/// An error result always ends in loginFailedAction, but a user cancel shows no message.
 		/// Success stores the provider user ID before the site login.
 		/// </summary>
-		private void onAuthentictionCompleted(AuthenticationResult result)
+		private void onAuthenticationCompleted(AuthenticationResult result)
 		{
 			if (result.hasError ()) {
 
@@ -153,7 +153,7 @@ namespace CalsaBex
 				onPrivitroLoginSuccess (userEmail);
 				// The name is stored after the success handler starts, so loginSuccessAction may
 				// run before loginName is set.
-				onPrivitroLoginSuccessSetNeme((string)results["name"]);
+				onPrivitroLoginSuccessSetName((string)results["name"]);
 			} else {
 				String reason = "";
 				if(results.ContainsKey("reason")) { 
@@ -208,7 +208,7 @@ namespace CalsaBex
 
 			if (!error) {
 				onPrivitroLoginSuccess (userLogin);
-				onPrivitroLoginSuccessSetNeme((string)results["name"]);
+				onPrivitroLoginSuccessSetName((string)results["name"]);
 			} else {				
 				this.onPrivitroLoginFailed (reason);
 			}
@@ -227,7 +227,7 @@ namespace CalsaBex
 			}
 		}
 		
-		private void onPrivitroLoginSuccessSetNeme(String userName)
+		private void onPrivitroLoginSuccessSetName(String userName)
 		{
 			Settings.loginName = userName;
 		}

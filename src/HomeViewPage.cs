@@ -129,7 +129,7 @@ namespace CalsaBex
 			AbsoluteLayout.SetLayoutBounds (notificationCountLabel, new Rectangle (0.8, 0.1, 0.4, 0.35));
 			AbsoluteLayout.SetLayoutFlags (notificationCountLabel, AbsoluteLayoutFlags.All);
 
-			var af = new AbsoluteLayout {
+			var notificationButtonLayout = new AbsoluteLayout {
 				HorizontalOptions = LayoutOptions.End,
 				VerticalOptions = LayoutOptions.FillAndExpand,
 				Children = {
@@ -145,7 +145,7 @@ namespace CalsaBex
 				Children = {
 					menuButton,
 					searchBar,
-					af
+					notificationButtonLayout
 				},
 				BackgroundColor = StaticResources.homeViewBackgroundColor,
 				Margin = new Thickness (0, 0, 0, 0)
@@ -335,7 +335,7 @@ namespace CalsaBex
 			{
 				notificationButton.IsVisible = false;
 				notificationCountLabel.IsVisible = false;
-				af.IsVisible = false;
+				notificationButtonLayout.IsVisible = false;
 			}
 			else
 			{

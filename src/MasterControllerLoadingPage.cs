@@ -42,9 +42,9 @@ namespace CalsaBex
 			NavigationPage.SetBackButtonTitle(this,"");
 		
 			Image titleRowImage;
-			Label slLabel;
-			Label mktLabel;
-			StartLoginPage.getTitleComponents(out titleRowImage, out slLabel, out mktLabel);
+			Label titleLabel1;
+			Label titleLabel2;
+			StartLoginPage.getTitleComponents(out titleRowImage, out titleLabel1, out titleLabel2);
 
 			infoLabel = new Label()
 			{
@@ -75,7 +75,7 @@ namespace CalsaBex
 			var titleFrame = new StackLayout()
 			{
 				Margin = new Thickness(0, 20, 0, 0),
-				Children = {titleRowImage, slLabel, mktLabel, stack}
+				Children = {titleRowImage, titleLabel1, titleLabel2, stack}
 			};
 
 

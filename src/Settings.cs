@@ -222,9 +222,9 @@ namespace CalsaBex {
 				{
 					using (Stream stream = response.GetResponseStream())
 					{
-						JsonValue jsonx = JsonObject.Load(stream);
-						Console.Out.WriteLine("Response: {0}", jsonx.ToString());
-						return (jsonx);
+						JsonValue json = JsonObject.Load(stream);
+						Console.Out.WriteLine("Response: {0}", json.ToString());
+						return (json);
 					}
 				}
 			}
@@ -516,9 +516,9 @@ namespace CalsaBex {
 			{
 				using (Stream stream = response.GetResponseStream())
 				{
-					JsonValue jsonx = JsonObject.Load(stream);
-					Console.Out.WriteLine("Response: {0}", jsonx.ToString());
-					return (jsonx);
+					JsonValue json = JsonObject.Load(stream);
+					Console.Out.WriteLine("Response: {0}", json.ToString());
+					return (json);
 				}
 			}
 		}
@@ -583,17 +583,17 @@ namespace CalsaBex {
 
 		private static void saveAppCookiesToFile (System.Net.CookieContainer appCookies){
 			string docFolder = getApplicationPath();
-			string libFolder = Path.Combine(docFolder, "cookies.json");
+			string cookiesFilename = Path.Combine(docFolder, "cookies.json");
 
 			string encodedCookies = SerializeCookiesToString (appCookies);
-			File.WriteAllText (libFolder, encodedCookies);
+			File.WriteAllText (cookiesFilename, encodedCookies);
 
 		}
 		private static CookieContainer loadAppCookiesFromFile() {
 			string docFolder = getApplicationPath();
-			string libFolder = Path.Combine(docFolder, "cookies.json");
+			string cookiesFilename = Path.Combine(docFolder, "cookies.json");
 
-			string encodedCookies = File.ReadAllText (libFolder);
+			string encodedCookies = File.ReadAllText (cookiesFilename);
 			return DeSerializeCookiesFromString (encodedCookies);
 				
 		}

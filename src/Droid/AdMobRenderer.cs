@@ -26,8 +26,8 @@ namespace CalsaBex.Droid
 		/// </summary>
 		private string getMD5(string input)
 		{
-			var mD5 = MD5.Create();
-			byte[] hash = mD5.ComputeHash(Encoding.ASCII.GetBytes(input));
+			var md5 = MD5.Create();
+			byte[] hash = md5.ComputeHash(Encoding.ASCII.GetBytes(input));
 			StringBuilder sb = new StringBuilder();
 
 			for (var i = 0; i < hash.Length; i++)
@@ -55,10 +55,10 @@ namespace CalsaBex.Droid
 				{
 					// In test mode the device is registered by the uppercase MD5 of its Android
 					// ID, beside the emulator, so ads here load as test ads.
-					string android_id = Android.Provider.Settings.Secure.GetString(Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
-					string tableID = getMD5(android_id).ToUpper();
+					string androidId = Android.Provider.Settings.Secure.GetString(Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId);
+					string testDeviceId = getMD5(androidId).ToUpper();
 					requestBuilder.AddTestDevice(AdRequest.DeviceIdEmulator);
-					requestBuilder.AddTestDevice(tableID);
+					requestBuilder.AddTestDevice(testDeviceId);
 				}
 
 				var requestbuilder = requestBuilder.Build();

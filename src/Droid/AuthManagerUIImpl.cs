@@ -103,7 +103,7 @@ namespace CalsaBex.Droid
 			authCompletedCallback (new AuthenticationResult (AuthenticationResult.AuthenticationType.FACEBOOK, "Login cancelled by user", true));
 		}
 
-		public void OnSuccess (Java.Lang.Object p0)
+		public void OnSuccess (Java.Lang.Object result)
 		{
 			Android.OS.Bundle parameters = new Android.OS.Bundle();
 			parameters.PutString("fields", "id,name,email");

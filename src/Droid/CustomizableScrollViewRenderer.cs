@@ -22,16 +22,16 @@ namespace CalsaBex.Droid
 			{
 				// The cast throws if the renderer is attached to any element other than
 				// CustomizableScrollView.
-				var nativeScrollView = (CustomizableScrollView)this.Element;
-				this.HorizontalScrollBarEnabled = nativeScrollView.HorizontalScrollbarEnabled;
-				this.VerticalScrollBarEnabled = nativeScrollView.VerticalScrollbarEnabled;
+				var scrollView = (CustomizableScrollView)this.Element;
+				this.HorizontalScrollBarEnabled = scrollView.HorizontalScrollbarEnabled;
+				this.VerticalScrollBarEnabled = scrollView.VerticalScrollbarEnabled;
 
 				// The first child gets the flags too; it is skipped when the view has no child
 				// yet.
 				if (this.ChildCount > 0)
 				{
-					this.GetChildAt(0).HorizontalScrollBarEnabled = nativeScrollView.HorizontalScrollbarEnabled;
-					this.GetChildAt(0).VerticalScrollBarEnabled = nativeScrollView.VerticalScrollbarEnabled;
+					this.GetChildAt(0).HorizontalScrollBarEnabled = scrollView.HorizontalScrollbarEnabled;
+					this.GetChildAt(0).VerticalScrollBarEnabled = scrollView.VerticalScrollbarEnabled;
 				}
 			}
 
@@ -50,14 +50,14 @@ namespace CalsaBex.Droid
 		{
 			if (this.Element != null)
 			{
-				var nativeScrollView = (CustomizableScrollView)this.Element;
-				this.HorizontalScrollBarEnabled = nativeScrollView.HorizontalScrollbarEnabled;
-				this.VerticalScrollBarEnabled = nativeScrollView.VerticalScrollbarEnabled;
+				var scrollView = (CustomizableScrollView)this.Element;
+				this.HorizontalScrollBarEnabled = scrollView.HorizontalScrollbarEnabled;
+				this.VerticalScrollBarEnabled = scrollView.VerticalScrollbarEnabled;
 
 				if (this.ChildCount > 0)
 				{
-					this.GetChildAt(0).HorizontalScrollBarEnabled = nativeScrollView.HorizontalScrollbarEnabled;
-					this.GetChildAt(0).VerticalScrollBarEnabled = nativeScrollView.VerticalScrollbarEnabled;
+					this.GetChildAt(0).HorizontalScrollBarEnabled = scrollView.HorizontalScrollbarEnabled;
+					this.GetChildAt(0).VerticalScrollBarEnabled = scrollView.VerticalScrollbarEnabled;
 				}
 			}
 		}

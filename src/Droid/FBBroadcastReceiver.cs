@@ -41,11 +41,11 @@ namespace CalsaBex.Droid
 
 			if (action == MESSAGE_RECEIVED_ACTION) {
 				RemoteMessage message = (RemoteMessage)intent.GetParcelableExtra (EXTRA_MESSAGE);
-				FirebaseMessage fchatMessage = new FirebaseMessage(message);
-				Console.WriteLine ("FBBroadcastReceiver: Firebase message received: " + fchatMessage);
-				showNotification (context, fchatMessage);
+				FirebaseMessage firebaseMessage = new FirebaseMessage(message);
+				Console.WriteLine ("FBBroadcastReceiver: Firebase message received: " + firebaseMessage);
+				showNotification (context, firebaseMessage);
 				if (client != null) {
-					client.OnFirebaseCloudMessageReceived (fchatMessage);
+					client.OnFirebaseCloudMessageReceived (firebaseMessage);
 				}
 			}
 

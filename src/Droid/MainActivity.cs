@@ -147,7 +147,7 @@ namespace CalsaBex.Droid
 			lastPressTime = now;
 		}
 
-		public bool AcceptAllCertifications(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certification, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
+		public bool AcceptValidCertificates(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certification, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
 		{
 			return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
 		}
@@ -155,7 +155,7 @@ namespace CalsaBex.Droid
 		protected override void OnCreate(Bundle bundle)
 		{
 			System.Net.ServicePointManager.ServerCertificateValidationCallback =
-				new System.Net.Security.RemoteCertificateValidationCallback(AcceptAllCertifications);
+				new System.Net.Security.RemoteCertificateValidationCallback(AcceptValidCertificates);
 
 			base.OnCreate(bundle);
 
@@ -271,17 +271,17 @@ namespace CalsaBex.Droid
 			Android.Net.Uri uri = intent.Data;
 			if (uri != null)
 			{
-				string ititle = "Deep Link";
-				string idata = uri.ToString();
+				string from = "Deep Link";
+				string url = uri.ToString();
 				// siteurl holds only the host part of the link.
-				string isiteurl = uri.Host;
+				string siteurl = uri.Host;
 
 				Map firebaseBundle = new Map();
 
-				firebaseBundle.Add("url", idata);
-				firebaseBundle.Add("siteurl", isiteurl);
+				firebaseBundle.Add("url", url);
+				firebaseBundle.Add("siteurl", siteurl);
 
-				FirebaseMessage firebaseMsg = new FirebaseMessage(ititle, "Notification", "", firebaseBundle);
+				FirebaseMessage firebaseMsg = new FirebaseMessage(from, "Notification", "", firebaseBundle);
 
 				if (firebaseClient != null)
 				{
