@@ -118,12 +118,12 @@ namespace CalsaBex
 			switch (result.getType ()) {
 				case AuthenticationResult.AuthenticationType.FACEBOOK:
 					Settings.loginId = result.getUserID ();
-					loginToPrivitro ("facebook", Settings.loginId, result.getUserName (), result.getUserEmail ());
+					loginToPrivitro (Settings.LoginTypes.Facebook, Settings.loginId, result.getUserName (), result.getUserEmail ());
 					break;
 
 				case AuthenticationResult.AuthenticationType.GOOGLE:
 					Settings.loginId = result.getUserID ();
-					loginToPrivitro ("gplus", Settings.loginId, result.getUserName (), result.getUserEmail ());
+					loginToPrivitro (Settings.LoginTypes.Google, Settings.loginId, result.getUserName (), result.getUserEmail ());
 					break;
 
 				default:
@@ -177,7 +177,7 @@ namespace CalsaBex
 				return;
 			}
 
-			Settings.loginType = "native";
+			Settings.loginType = Settings.LoginTypes.Native;
 
 			nativeLoginCancellationSrc = new System.Threading.CancellationTokenSource ();
 			// Keeps its own copy of the source, because cancelNativeLogin nulls the field while
@@ -236,8 +236,8 @@ namespace CalsaBex
 		{
 			Settings.isLoggedIn = true;
 			Settings.loginEmail = userEmail;
-			// Stored in milliseconds: ticks are 100 ns, so 10000 ticks make 1 ms.
-			Settings.loginTime = DateTime.Now.Ticks / 10000;
+			// Stored in milliseconds.
+			Settings.loginTime = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
 
 			// State is written to file before the push token goes to the server and before success
 			// is reported.
@@ -294,9 +294,9 @@ namespace CalsaBex
 		/// </summary>
 		public async void logOut()
 		{
-			if (Settings.loginType == "gplus") {
+			if (Settings.loginType == Settings.LoginTypes.Google) {
 				logOutFromGoogle ();
-			} else if(Settings.loginType == "facebook") {
+			} else if(Settings.loginType == Settings.LoginTypes.Facebook) {
 				logOutFromFacebook ();
 			}
 

@@ -203,7 +203,7 @@ namespace CalsaBex
 				Orientation = ScrollOrientation.Horizontal,
 				HorizontalOptions = LayoutOptions.Fill,
 				VerticalOptions = LayoutOptions.Center,
-				BackgroundColor = Color.FromHex("#DCE1EF"),
+				BackgroundColor = StaticResources.homeViewCategoryBarBackgroundColor,
 				Content = categoriesScrollViewContent,
 				Margin = new Thickness (0, 0, 0, 0),
 				HorizontalScrollbarEnabled = false,

@@ -55,7 +55,7 @@ namespace CalsaBex
             base.OnAppearing();
             NavigationPage.SetHasNavigationBar(this, false);
             NavigationPage.SetHasBackButton(this, false);
-            Settings.currentWindow = "MainWindow";
+            Settings.currentWindow = Settings.AppWindows.MainWindow;
         }
 
         private void onMenuPresentedChanged(object sender, EventArgs e)
@@ -146,7 +146,7 @@ namespace CalsaBex
                 return;
             }
 
-            Menu askActions = currentCategory.getInAppAction("Ask");
+            Menu askActions = currentCategory.getInAppAction(Settings.InAppActions.Ask);
             if (askActions != null)
             {
 
@@ -172,7 +172,7 @@ namespace CalsaBex
                 return;
             }
 
-            Menu writeActions = currentCategory.getInAppAction("Write");
+            Menu writeActions = currentCategory.getInAppAction(Settings.InAppActions.Write);
             if (writeActions != null)
             {
                 System.Console.WriteLine("Write url count: " + writeActions.getUrlCount());

@@ -159,15 +159,15 @@ namespace CalsaBex
 					// dropped without failing the load.
 					foreach (Menu menu in menuList)
 					{
-						if (menu.type == "Primary")
+						if (menu.type == Settings.MenuTypes.Primary)
 						{
 							primaryList.Add(menu);
 						}
-						else if (menu.type == "Secondary")
+						else if (menu.type == Settings.MenuTypes.Secondary)
 						{
 							secondaryList.Add(menu);
 						}
-						else if (menu.type == "Inapp")
+						else if (menu.type == Settings.MenuTypes.InApp)
 						{
 							inappList.Add(menu);
 						}

@@ -233,7 +233,7 @@ namespace CalsaBex {
 				Console.WriteLine("Cannot retrieve data: " + e);
 				JsonObject result = new JsonObject {};
 				result["error"] = true;
-				result ["reason"] = "No internet connection";
+				result ["reason"] = AuthenticationResult.ERROR_INTERNET_DISCONNECTED_MSG;
 				return(result);
 			}
 			catch (Exception e)
@@ -649,12 +649,12 @@ namespace CalsaBex {
 			if (!checkIfIsLoggedIn ()) {
 				JsonValue results;
 				if (Settings.loginType == Settings.LoginTypes.Google) {
-					string urlLogin = Settings.getURLLogin (Settings.tempKey, Settings.loginEmail, Settings.loginName, "gplus", Settings.loginId);
+					string urlLogin = Settings.getURLLogin (Settings.tempKey, Settings.loginEmail, Settings.loginName, Settings.LoginTypes.Google, Settings.loginId);
 					results = await Task.Run<JsonValue>(() => {
 						return Settings.GetResults(urlLogin);
 					});
 				} else if (Settings.loginType == Settings.LoginTypes.Facebook) {
-					string urlLogin = Settings.getURLLogin (Settings.tempKey, Settings.loginEmail, Settings.loginName, "facebook", Settings.loginId);
+					string urlLogin = Settings.getURLLogin (Settings.tempKey, Settings.loginEmail, Settings.loginName, Settings.LoginTypes.Facebook, Settings.loginId);
 					results = await Task.Run<JsonValue>(() => {
 						return Settings.GetResults(urlLogin);
 					});
@@ -666,7 +666,7 @@ namespace CalsaBex {
 				}
 				// A login that the site refuses ends the app's login; a site that cannot be reached
 				// leaves it to the next check.
-				if ((bool)results ["error"] && !(results.ContainsKey ("reason") && (string)results ["reason"] == "No internet connection")) {
+				if ((bool)results ["error"] && !(results.ContainsKey ("reason") && (string)results ["reason"] == AuthenticationResult.ERROR_INTERNET_DISCONNECTED_MSG)) {
 					Settings.isLoggedIn = false;
 				}
 			}
@@ -676,7 +676,7 @@ namespace CalsaBex {
 			if (!Settings.isLoggedIn) {
 				return;
 			}
-			if (DateTime.Now.Ticks/10000 - Settings.loginTime >= Settings.loginCookieTimeout) {
+			if (DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond - Settings.loginTime >= Settings.loginCookieTimeout) {
 				Settings.isLoggedIn = false;
 				Settings.cookies = new CookieContainer ();
 				Settings.loginTime = 0;

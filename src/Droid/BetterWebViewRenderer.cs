@@ -31,7 +31,7 @@ namespace CalsaBex.Droid
 			progress.IndeterminateDrawable.SetColorFilter(Color.White.ToAndroid(), Android.Graphics.PorterDuff.Mode.Multiply);
 			loadingScreen.AddView (progress, loadParams);
 
-			if((int)Android.OS.Build.VERSION.SdkInt >= 19 && (Context.ApplicationInfo.Flags & Android.Content.PM.ApplicationInfoFlags.Debuggable) != 0) {
+			if(Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Kitkat && (Context.ApplicationInfo.Flags & Android.Content.PM.ApplicationInfoFlags.Debuggable) != 0) {
 				Android.Webkit.WebView.SetWebContentsDebuggingEnabled (true);
 			}
 		}
