@@ -504,7 +504,7 @@ namespace CalsaBex {
         }
 
 		public static void sendFirebaseTokenToServer (string userEmail, string firebaseToken){
-			JsonValue results = GetResults(getURLFirebaseTokenRegistration (Settings.tempKey, userEmail, firebaseToken));
+			GetResults(getURLFirebaseTokenRegistration (Settings.tempKey, userEmail, firebaseToken));
 		}
 
 		public static JsonValue GetResultsFromGoogle(string url)
@@ -551,11 +551,10 @@ namespace CalsaBex {
 			using (MemoryStream fs = new MemoryStream()) {
 				try {
 
-					BinaryFormatter Binary = new BinaryFormatter();
-					Binary.Serialize(fs,cookieContainer);
+					BinaryFormatter formatter = new BinaryFormatter();
+					formatter.Serialize(fs,cookieContainer);
 
-					byte[] ByteArray = fs.ToArray();
-					cookiesString = Convert.ToBase64String(ByteArray);
+					cookiesString = Convert.ToBase64String(fs.ToArray());
 				}
 				catch(Exception) {
 					return string.Empty;
@@ -571,8 +570,7 @@ namespace CalsaBex {
 				using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(cookies)))
 				{
 					BinaryFormatter bf = new BinaryFormatter();
-					object cookieContainer = bf.Deserialize(ms);
-					return (CookieContainer)cookieContainer;
+					return (CookieContainer)bf.Deserialize(ms);
 				}
 			}
 			catch (Exception)
@@ -609,8 +607,7 @@ namespace CalsaBex {
 			string docFolder = getApplicationPath();
 			string jsonFilename = Path.Combine(docFolder, "appState.json");
 			String json = File.ReadAllText (jsonFilename);
-			AppState appState = JsonConvert.DeserializeObject<AppState> (json);
-			return appState;
+			return JsonConvert.DeserializeObject<AppState> (json);
 		}
 
 		public static bool isAppStateSaved(){

@@ -61,9 +61,7 @@ namespace CalsaBex.Droid
 					requestBuilder.AddTestDevice(testDeviceId);
 				}
 
-				var requestbuilder = requestBuilder.Build();
-
-				nativeView.LoadAd(requestbuilder);
+				nativeView.LoadAd(requestBuilder.Build());
 
 				SetNativeControl(nativeView);
 			}

@@ -132,7 +132,7 @@ namespace CalsaBex.Droid
 
 		private void nativeGoogleLogin() {
 			Intent signInIntent = Auth.GoogleSignInApi.GetSignInIntent (MainActivity.Instance.googleApi);
-			((Activity)MainActivity.Instance).StartActivityForResult (signInIntent, MainActivity.SIGNIN_RESULTCODE);
+			MainActivity.Instance.StartActivityForResult (signInIntent, MainActivity.SIGNIN_RESULTCODE);
 		}
 
 		private void nativeGoogleLogout() {

@@ -28,7 +28,7 @@ namespace CalsaBex.Droid
 			base.OnMessageReceived (message);
 			Intent intent = new Intent ();
 			intent.SetAction (FBBroadcastReceiver.MESSAGE_RECEIVED_ACTION);
-			intent.PutExtra (FBBroadcastReceiver.EXTRA_MESSAGE, (Android.OS.IParcelable)message);
+			intent.PutExtra (FBBroadcastReceiver.EXTRA_MESSAGE, message);
 			SendBroadcast (intent);
 		}
 	}

@@ -100,7 +100,7 @@ namespace CalsaBex.Droid
 				if (null == mUploadMessage)
 					return;
 				// A cancelled chooser or a missing intent sends null to the page's callback.
-				var result = intent == null || (int)resultCode != (int)Result.Ok ? null : intent.Data;
+				var result = intent == null || resultCode != Result.Ok ? null : intent.Data;
 				mUploadMessage.OnReceiveValue(result);
 				mUploadMessage = null;
 
@@ -116,7 +116,7 @@ namespace CalsaBex.Droid
 				// reconnect happens only after a successful resolution and only if the client is
 				// not already connecting or connected.
 				googleResolvingError = false;
-				if((int)resultCode == (int)Result.Ok)
+				if(resultCode == Result.Ok)
 				{
 					if(!googleApi.IsConnecting && !googleApi.IsConnected)
 					{
@@ -351,7 +351,7 @@ namespace CalsaBex.Droid
 			else
 			{
 				googleResolvingError = true;
-				ShowGoogleErrorDialog((int)result.ErrorCode);
+				ShowGoogleErrorDialog(result.ErrorCode);
 			}
 		}
 
